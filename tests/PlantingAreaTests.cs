@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Tests
@@ -42,8 +43,8 @@ namespace Tests
 			start.RedirectStandardError = true;
 			using (Process civil3D = Process.Start(start))
 			{
-				string error = civil3D.StandardError.ReadToEndAsync().Result;
-				string output = civil3D.StandardOutput.ReadToEnd() + error;
+				Task<string> error = civil3D.StandardError.ReadToEndAsync();
+				string output = civil3D.StandardOutput.ReadToEnd() + error.Result;
 				civil3D.WaitForExit();
 				Assert.True(exitCode == civil3D.ExitCode, output);
 				return output;
