@@ -72,6 +72,14 @@ namespace Tests
 		}
 		
 		[Fact]
+		public void AnExistingProxyIsUsedWhenTheTemplateIsGone()
+		{
+			Run();
+			File.Delete(Template);
+			Assert.Contains("Draw: PlantingArea a6bad2a3855c4c9d8dbbf6489c3bff8b 13.4.1358.0", Run());
+		}
+		
+		[Fact]
 		public void ATemplateThatDoesNotCompileStopsTheClass()
 		{
 			File.WriteAllText(Template, "not C#");

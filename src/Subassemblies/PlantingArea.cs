@@ -40,7 +40,7 @@ namespace Subassembly
 						bCreateNewDll = true;
 				}
 				else
-					return;	//Don't fail and disturb current execution
+					bCreateNewDll = false;	//Don't fail and disturb current execution: load the existing Dll
 			}
 			
 			if (bCreateNewDll)
